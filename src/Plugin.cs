@@ -119,7 +119,7 @@ namespace OdinsRavenReturns
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
             if (_panel != null) Destroy(_panel);
             if (_scanner != null) Destroy(_scanner);
         }

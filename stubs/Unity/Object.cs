@@ -184,11 +184,7 @@ namespace UnityEngine
             foreach (var b in live) if (Runs(b)) Send(b, "LateUpdate");
             foreach (var routine in s_routines.ToList())
                 if (Time.time >= routine.m_resumeAt && Runs(routine.m_owner)) Step(routine);
-            foreach (var pending in s_destroys.Where(d => d.at <= Time.time).ToList())
-            {
-                s_destroys.Remove(pending);
-                DestroyNow(pending.obj);
-            }
+            DestroyDue(false);
         }
 
         /// <summary>Frames for the given span of game time.</summary>
@@ -201,13 +197,19 @@ namespace UnityEngine
         public static void Clear()
         {
             foreach (var go in s_objects.Where(o => o.transform.parent == null && !o.m_asset).ToList()) DestroyNow(go);
-            while (s_destroys.Count > 0)
+            DestroyDue(true);
+            s_routines.Clear();
+        }
+
+        // Destroys asked for while destroying (from OnDestroy) are done in the same pass.
+        private static void DestroyDue(bool all)
+        {
+            while (s_destroys.FindIndex(d => all || d.at <= Time.time) is var i and >= 0)
             {
-                var pending = s_destroys[0];
-                s_destroys.RemoveAt(0);
+                var pending = s_destroys[i];
+                s_destroys.RemoveAt(i);
                 DestroyNow(pending.obj);
             }
-            s_routines.Clear();
         }
 
         private static IEnumerable<MonoBehaviour> Live()

@@ -60,7 +60,8 @@ internal static class Host
         return grave;
     }
 
-    public static TombStone[] Graves() => Resources.FindObjectsOfTypeAll<TombStone>().Where(t => t.gameObject.scene.IsValid()).ToArray();
+    public static TombStone[] Graves() => InScene<TombStone>();
+    public static T[] InScene<T>() where T : Component => Resources.FindObjectsOfTypeAll<T>().Where(t => t.gameObject.scene.IsValid()).ToArray();
 
     public static GameObject Report => Utils.FindChild(InventoryGui.instance.transform.parent, "OdinsRavenReturns")?.gameObject;
     public static bool Shown => Report != null && Report.activeSelf;

@@ -20,6 +20,7 @@ player.transform.position += new Vector3(36f, 0f, 48f);
 Engine.Run(1f);
 
 // A two-star Greydwarf kills the player.
+var deathPoint = player.transform.position;
 var greydwarf = Object.Instantiate(ZNetScene.instance.GetPrefab("Greydwarf"), player.transform.position + new Vector3(3f, 0f, 4f), Quaternion.identity)
     .GetComponent<Character>();
 greydwarf.SetLevel(3);
@@ -32,7 +33,7 @@ System.Console.WriteLine("-- Sigrid dies; she respawns a few seconds later.");
 Engine.Run(7f);
 var canvas = InventoryGui.instance.transform.parent;
 var report = Utils.FindChild(canvas, "OdinsRavenReturns");
-System.Console.WriteLine($"-- Back at the spawn point, {Utils.DistanceXZ(Player.m_localPlayer.transform.position, greydwarf.transform.position):0} m from the grave. The report:");
+System.Console.WriteLine($"-- Back at the spawn point, {Utils.DistanceXZ(Player.m_localPlayer.transform.position, deathPoint):0} m from the grave. The report:");
 System.Console.WriteLine(Utils.FindChild(report, "Topic").GetComponent<TMP_Text>().text);
 System.Console.WriteLine(Utils.FindChild(report, "Text").GetComponent<TMP_Text>().text);
 

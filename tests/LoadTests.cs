@@ -31,6 +31,14 @@ public class LoadTests
         Assert.False(Plugin.ShowAfterRespawn.Value);
         Assert.Equal(KeyCode.J, Plugin.ShowKey.Value.MainKey);
         Assert.Equal(new[] { KeyCode.LeftShift }, Plugin.ShowKey.Value.Modifiers.ToArray());
+        ZInput.Press(KeyCode.J);
+        Engine.Run(0.1f);
+        Assert.False(Host.Shown);
+        ZInput.Hold(KeyCode.LeftShift, true);
+        ZInput.Press(KeyCode.J);
+        Engine.Run(0.1f);
+        ZInput.Hold(KeyCode.LeftShift, false);
+        Assert.True(Host.Shown);
     }
 
     [Fact]

@@ -106,7 +106,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            var entry = new ConfigEntry<T>(this, section, key, defaultValue, configDescription);
+            var entry = new ConfigEntry<T>(section, key, defaultValue, configDescription);
             if (_fromFile.TryGetValue((section, key), out var text)) entry.SetSerializedValue(text);
             _entries.Add(entry);
             Save();
@@ -136,9 +136,8 @@ namespace BepInEx.Configuration
 
     public abstract class ConfigEntryBase
     {
-        protected ConfigEntryBase(ConfigFile file, string section, string key, Type type, object defaultValue, ConfigDescription description)
+        protected ConfigEntryBase(string section, string key, Type type, object defaultValue, ConfigDescription description)
         {
-            ConfigFile = file;
             Section = section;
             Key = key;
             SettingType = type;
@@ -146,7 +145,6 @@ namespace BepInEx.Configuration
             Description = description;
         }
 
-        public ConfigFile ConfigFile { get; }
         public string Section { get; }
         public string Key { get; }
         public Type SettingType { get; }
@@ -180,8 +178,8 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
-            : base(file, section, key, typeof(T), defaultValue, description) => Value = defaultValue;
+        internal ConfigEntry(string section, string key, T defaultValue, ConfigDescription description)
+            : base(section, key, typeof(T), defaultValue, description) => Value = defaultValue;
 
         /// <summary>Held within the setting's acceptable range.</summary>
         public T Value

@@ -68,8 +68,8 @@ public class HitData
 
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_fire;
-        public float GetTotalDamage() => m_damage + m_blunt + m_slash + m_pierce + m_fire;
+        public float m_damage, m_slash;
+        public float GetTotalDamage() => m_damage + m_slash;
     }
 
     public DamageTypes m_damage;

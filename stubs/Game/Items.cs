@@ -48,14 +48,12 @@ public class ObjectDB : MonoBehaviour
 public class Inventory
 {
     private readonly List<ItemDrop.ItemData> m_inventory = new();
-    private readonly string m_name;
     private readonly int m_width, m_height;
 
     public Action m_onChanged;
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }

@@ -75,7 +75,6 @@ public class ZDO
 
     public long GetLong(int hash, long defaultValue = 0) => Get(hash, defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => Get(hash, defaultValue);
-    public string GetString(int hash, string defaultValue = "") => Get(hash, defaultValue);
     public byte[] GetByteArray(int hash, byte[] defaultValue = null) => Get(hash, defaultValue);
 
     private T Get<T>(int hash, T defaultValue) => _values.TryGetValue(hash, out var value) && value is T typed ? typed : defaultValue;
@@ -102,8 +101,6 @@ public class ZDOMan
         return zdo;
     }
 
-    public ZDO GetZDO(ZDOID id) => _zdos.Find(z => z.m_uid.Equals(id));
-
     /// <summary>Removes the object's data, and the object with it where it is in the scene.</summary>
     public void DestroyZDO(ZDO zdo)
     {
@@ -129,7 +126,6 @@ public class ZDOMan
 public class World
 {
     public long m_uid;
-    public string m_name = "";
 }
 
 public class ZNet : MonoBehaviour

@@ -78,7 +78,7 @@ public class Game : MonoBehaviour
         var net = world.AddComponent<ZNet>();
         net.m_isServer = server;
         net.SetNetTime(3 * 1800 + 400);
-        ZNet.World = new World { m_uid = worldID, m_name = "Midgard" };
+        ZNet.World = new World { m_uid = worldID };
         world.AddComponent<ZNetScene>().m_prefabs = StandInAssets.Prefabs;
         world.AddComponent<ObjectDB>().m_items = StandInAssets.Items;
         world.AddComponent<ZoneSystem>();

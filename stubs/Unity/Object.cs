@@ -148,6 +148,7 @@ namespace UnityEngine
         internal MonoBehaviour m_owner;
         internal IEnumerator m_routine;
         internal float m_resumeAt;
+        internal int m_steppedIn;
     }
 
     public sealed class WaitForSeconds
@@ -183,7 +184,7 @@ namespace UnityEngine
             foreach (var b in live) if (Runs(b)) Send(b, "Update");
             foreach (var b in live) if (Runs(b)) Send(b, "LateUpdate");
             foreach (var routine in s_routines.ToList())
-                if (Time.time >= routine.m_resumeAt && Runs(routine.m_owner)) Step(routine);
+                if (routine.m_steppedIn < Time.frameCount && Time.time >= routine.m_resumeAt && Runs(routine.m_owner)) Step(routine);
             DestroyDue(false);
         }
 
@@ -254,8 +255,10 @@ namespace UnityEngine
             return coroutine;
         }
 
+        // Runs to the next yield; it goes on in a later frame, once any WaitForSeconds is up.
         private static void Step(Coroutine routine)
         {
+            routine.m_steppedIn = Time.frameCount;
             if (!routine.m_routine.MoveNext()) { s_routines.Remove(routine); return; }
             routine.m_resumeAt = routine.m_routine.Current is WaitForSeconds wait ? Time.time + wait.m_seconds : 0f;
         }

@@ -25,7 +25,7 @@ public class RavenTests
         Assert.Equal("OdinsRavenReturns_Raven", raven.name);
         Assert.DoesNotContain(raven.GetComponentsInChildren<Component>(true), c => c is MonoBehaviour or Collider or Rigidbody);
         Assert.Null(Utils.FindChild(raven, "exclamation"));
-        Assert.Equal(new Vector3(0.8f, 0.8f, 0.8f), raven.GetChild(0).localScale);
+        Assert.Equal((new Vector3(0f, 0.3f, 0f), new Vector3(0.8f, 0.8f, 0.8f)), (raven.GetChild(0).localPosition, raven.GetChild(0).localScale));
         Assert.Equal(grave.transform.position + Vector3.up * 1.5f, raven.position);
         var toPlayer = Player.m_localPlayer.transform.position - raven.position;
         Assert.InRange(Vector3.Angle(raven.forward, new Vector3(toPlayer.x, 0f, toPlayer.z)), 0f, 15f);

@@ -27,6 +27,7 @@ public class ScannerTests
         Assert.True(graves[0].Live && graves[0].Ticks > graves[1].Ticks);
         Assert.Equal((false, 3), (graves[1].Live, graves[1].Contents.Items));
         Assert.Contains("Holds: <color=orange>1 item</color>", Host.Label("Text"));
+        Assert.Contains("Carry: <color=#9BD86E>it all fits</color>", Host.Label("Text"));
         Assert.Contains("Held: <color=orange>3 items</color>, <color=orange>7 weight</color> <color=#B0B0B0>(when you died)", Host.Label("Text"));
     }
 

@@ -51,7 +51,7 @@ internal static class StandInAssets
             raven.m_despawnEffect.m_effectPrefabs = leave;
             raven.m_visual = Child(bird, "visual");
             raven.m_visual.transform.localPosition = new Vector3(0f, 0.3f, 0f);
-            raven.m_visual.transform.localScale = new Vector3(0.8f, 0.8f, 0.8f);
+            raven.m_visual.transform.localScale = Vector3.one * (munin ? 0.7f : 0.8f);
             raven.m_visual.AddComponent<Animator>();
             raven.m_visual.AddComponent<Collider>();
             raven.m_visual.AddComponent<Rigidbody>();

@@ -123,12 +123,14 @@ namespace UnityEngine
         internal Component CopyTo(GameObject target)
         {
             var copy = (Component)Activator.CreateInstance(GetType(), true);
-            for (var type = GetType(); type != typeof(Component); type = type.BaseType)
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                    if (!field.IsNotSerialized && !typeof(IDictionary).IsAssignableFrom(field.FieldType)) field.SetValue(copy, field.GetValue(this));
+            foreach (var field in PublicFields())
+                if (!field.IsNotSerialized && !typeof(IDictionary).IsAssignableFrom(field.FieldType)) field.SetValue(copy, field.GetValue(this));
             target.Attach(copy);
             return copy;
         }
+
+        // Public instance fields, inherited ones included: what Instantiate carries over and remaps.
+        internal FieldInfo[] PublicFields() => GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
     }
 
     public class Behaviour : Component
@@ -309,9 +311,8 @@ namespace UnityEngine
             copy.name = original.name + "(Clone)";
             // References into the copied tree point at the copies, as Unity remaps them.
             foreach (var c in copies.Values.OfType<Component>())
-                for (var type = c.GetType(); type != typeof(Component); type = type.BaseType)
-                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                        if (field.GetValue(c) is Object target && copies.TryGetValue(target, out var mapped)) field.SetValue(c, mapped);
+                foreach (var field in c.PublicFields())
+                    if (field.GetValue(c) is Object target && copies.TryGetValue(target, out var mapped)) field.SetValue(c, mapped);
             if (parent != null) copy.transform.SetParent(parent, false);
             if (place is { } p) { copy.transform.position = p.position; copy.transform.rotation = p.rotation; }
             Wake(copy);

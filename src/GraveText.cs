@@ -50,7 +50,7 @@ namespace OdinsRavenReturns
             }
 
             for (int i = 0; i < shown; i++)
-                AppendGrave(graves[i], i, shown, threats[i], player);
+                AppendGrave(graves[i], i, shown, graves.Count, threats[i], player);
 
             if (graves.Count > shown)
             {
@@ -62,11 +62,11 @@ namespace OdinsRavenReturns
             return Sb.ToString();
         }
 
-        private static void AppendGrave(GraveInfo g, int index, int shown, ThreatReport threat, Player player)
+        private static void AppendGrave(GraveInfo g, int index, int shown, int total, ThreatReport threat, Player player)
         {
             Sb.Append('\n');
             if (shown > 1)
-                Sb.Append("<b>").Append(index == 0 ? "Newest" : index == shown - 1 ? "Oldest" : "Older").Append("</b>\n");
+                Sb.Append("<b>").Append(index == 0 ? "Newest" : index == total - 1 ? "Oldest" : "Older").Append("</b>\n");
 
             Vector3 me = player.transform.position;
             Vector3 delta = g.Position - me;

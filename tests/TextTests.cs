@@ -39,9 +39,12 @@ public class TextTests
         string text = GraveText.Body(graves, player, 0);
         Assert.Equal("Your graves (3)", GraveText.Title(graves));
         Assert.StartsWith("\n<b>Newest</b>\nWhere: <color=orange>2.5 km north", text);
-        Assert.Contains("<b>Oldest</b>", text);
+        Assert.Contains("<b>Older</b>", text);
+        Assert.DoesNotContain("Oldest", text);
         Assert.EndsWith("And 1 older grave not listed. See MaxGraves.</color>", text);
         Assert.DoesNotContain("Hold", text);
+        Plugin.MaxGraves.Value = 3;
+        Assert.Contains("<b>Oldest</b>", GraveText.Body(graves, player, 0));
 
         Plugin.ShowFlavor.Value = true;
         Assert.Contains("No graves of yours in this world.", GraveText.Body(new List<GraveInfo>(), player, 0));

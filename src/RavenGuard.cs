@@ -137,13 +137,13 @@ internal class RavenGuard : MonoBehaviour
 		GameObject body = Instantiate(template.m_visual, holder.transform);
 
 		// The exclamation mark Hugin shows when he has something to say goes.
-		string toFlame = PathFrom(template.m_visual.transform, template.m_exclamation != null ? template.m_exclamation.transform : null);
-		if (toFlame != null)
+		string toExclamation = PathFrom(template.m_visual.transform, template.m_exclamation != null ? template.m_exclamation.transform : null);
+		if (toExclamation != null)
 		{
-			Transform face = body.transform.Find(toFlame);
-			if (face != null)
+			Transform exclamation = body.transform.Find(toExclamation);
+			if (exclamation != null)
 			{
-				Object.DestroyImmediate(face.gameObject);
+				Object.DestroyImmediate(exclamation.gameObject);
 			}
 		}
 
@@ -158,9 +158,9 @@ internal class RavenGuard : MonoBehaviour
 			Object.DestroyImmediate(collider);
 		}
 
-		foreach (Rigidbody body2 in body.GetComponentsInChildren<Rigidbody>(true))
+		foreach (Rigidbody rigidbody in body.GetComponentsInChildren<Rigidbody>(true))
 		{
-			Object.DestroyImmediate(body2);
+			Object.DestroyImmediate(rigidbody);
 		}
 
 		// The model keeps the offset, rotation and scale it had under the

@@ -9,7 +9,7 @@ namespace OdinsRavenReturns
     /// </summary>
     internal static class GraveText
     {
-        private const string Value = "orange";
+        private const string ValueColor = "orange";
         private const string FlavorColor = "#B9B3A8";
         private const string NoteColor = "#B0B0B0";
         private const string DangerColor = "#FF6A55";
@@ -76,30 +76,30 @@ namespace OdinsRavenReturns
             Sb.Append("Where: ");
             if (dist < 6f)
             {
-                Sb.Append("<color=").Append(Value).Append(">right here</color>");
+                Sb.Append("<color=").Append(ValueColor).Append(">right here</color>");
             }
             else
             {
-                Sb.Append("<color=").Append(Value).Append('>').Append(Distance(dist)).Append(' ').Append(Compass(Bearing(delta))).Append("</color>");
+                Sb.Append("<color=").Append(ValueColor).Append('>').Append(Distance(dist)).Append(' ').Append(Compass(Bearing(delta))).Append("</color>");
                 string side = Side(delta);
                 if (side != null) Sb.Append(", ").Append(side);
             }
 
             string biome = Biome(g.Position);
-            if (biome != null) Sb.Append(", in the <color=").Append(Value).Append('>').Append(biome).Append("</color>");
+            if (biome != null) Sb.Append(", in the <color=").Append(ValueColor).Append('>').Append(biome).Append("</color>");
             Sb.Append('\n');
 
             Sb.Append("Died: ");
             if (ZNet.instance != null && g.Ticks > 0)
             {
                 double sec = g.Ticks / 1e7;
-                Sb.Append("<color=").Append(Value).Append('>').Append(Ago(ZNet.instance.GetTimeSeconds() - sec)).Append("</color>");
+                Sb.Append("<color=").Append(ValueColor).Append('>').Append(Ago(ZNet.instance.GetTimeSeconds() - sec)).Append("</color>");
                 if (EnvMan.instance != null)
                     Sb.Append(" (day ").Append(EnvMan.instance.GetDay(sec)).Append(')');
             }
             else
             {
-                Sb.Append("<color=").Append(Value).Append(">a while ago</color>");
+                Sb.Append("<color=").Append(ValueColor).Append(">a while ago</color>");
             }
             string cause = Cause(g.Record);
             if (cause != null) Sb.Append(". ").Append(cause);
@@ -109,9 +109,9 @@ namespace OdinsRavenReturns
             {
                 ContentsSummary c = g.Contents;
                 Sb.Append(g.Live ? "Holds: " : "Held: ");
-                Sb.Append("<color=").Append(Value).Append('>').Append(c.Items).Append(c.Items == 1 ? " item" : " items").Append("</color>, ");
-                Sb.Append("<color=").Append(Value).Append('>').Append(Mathf.RoundToInt(c.Weight)).Append(" weight</color>");
-                if (c.Coins > 0) Sb.Append(", <color=").Append(Value).Append('>').Append(c.Coins).Append(" coins</color>");
+                Sb.Append("<color=").Append(ValueColor).Append('>').Append(c.Items).Append(c.Items == 1 ? " item" : " items").Append("</color>, ");
+                Sb.Append("<color=").Append(ValueColor).Append('>').Append(Mathf.RoundToInt(c.Weight)).Append(" weight</color>");
+                if (c.Coins > 0) Sb.Append(", <color=").Append(ValueColor).Append('>').Append(c.Coins).Append(" coins</color>");
                 if (!g.Live) Sb.Append(" <color=").Append(NoteColor).Append(">(when you died)</color>");
                 Sb.Append('\n');
 
@@ -120,7 +120,7 @@ namespace OdinsRavenReturns
                 {
                     string[] names = c.Notable.Split(';');
                     int take = Mathf.Min(notable, names.Length);
-                    Sb.Append("Gear: <color=").Append(Value).Append('>').Append(string.Join(", ", names, 0, take)).Append("</color>");
+                    Sb.Append("Gear: <color=").Append(ValueColor).Append('>').Append(string.Join(", ", names, 0, take)).Append("</color>");
                     if (names.Length > take) Sb.Append(" and ").Append(names.Length - take).Append(" more");
                     Sb.Append('\n');
                 }
@@ -172,10 +172,10 @@ namespace OdinsRavenReturns
             // A named killer (a mob or a player) always reads better than the damage type.
             if (!string.IsNullOrEmpty(r.Killer))
             {
-                if (r.KillerPrefab == "Player") return "Killed by <color=orange>" + r.Killer + "</color>";
+                if (r.KillerPrefab == "Player") return "Killed by <color=" + ValueColor + ">" + r.Killer + "</color>";
                 string stars = r.KillerLevel > 1 ? string.Format(" ({0} star{1})", r.KillerLevel - 1, r.KillerLevel > 2 ? "s" : "") : "";
-                if (r.KillerIsBoss) return "Killed by <color=orange>" + r.Killer + "</color>";
-                return "Killed by " + Article(r.Killer) + " <color=orange>" + r.Killer + "</color>" + stars;
+                if (r.KillerIsBoss) return "Killed by <color=" + ValueColor + ">" + r.Killer + "</color>";
+                return "Killed by " + Article(r.Killer) + " <color=" + ValueColor + ">" + r.Killer + "</color>" + stars;
             }
 
             switch (r.HitType)

@@ -2,8 +2,6 @@
  * Carries a grave's condensed contents between the inventory reader, the saved record and the
  * page: CopyTo writes it onto a GraveRecord, and From rebuilds it from one.
  */
-using HarmonyLib;
-using UnityEngine;
 
 namespace OdinsRavenReturns;
 

@@ -5,8 +5,6 @@
  * notable piece. A read that throws yields an empty summary instead of an exception.
  */
 using System.Collections.Generic;
-using System.Linq;
-using HarmonyLib;
 using UnityEngine;
 
 namespace OdinsRavenReturns;

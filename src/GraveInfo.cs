@@ -7,7 +7,6 @@
  * it, Poke and Refresh do nothing and Scanned is false.
  */
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace OdinsRavenReturns;

@@ -5,8 +5,6 @@
  * and GraveText render the title and body. Timing lives in _shownAt for the fade-in and in
  * _fadeOutStart plus _fadeOutLength, which mark when the panel stops counting as open.
  */
-using System.Linq;
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -180,10 +180,10 @@ internal class GraveScanner : MonoBehaviour
         long world = GraveRecords.CurrentWorld();
 
         // Records from other worlds are never here at all.
-        var lastSaw = new Dictionary<long, GraveRecord>();
+        var recordsByTicks = new Dictionary<long, GraveRecord>();
         // Keyed by ticks, so a later record with the same ticks replaces an earlier one.
         foreach (var record in GraveRecords.Load(player))
-            if (record.World == world) lastSaw[record.Ticks] = record;
+            if (record.World == world) recordsByTicks[record.Ticks] = record;
 
         var seen = new HashSet<long>();
         foreach (var zdo in _instance._found)
@@ -192,7 +192,7 @@ internal class GraveScanner : MonoBehaviour
             long ticks = zdo.GetLong(ZDOVars.s_timeOfDeath);
             if (!seen.Add(ticks)) continue;   // two graves sharing a time of death are listed once
 
-            lastSaw.TryGetValue(ticks, out var record);
+            recordsByTicks.TryGetValue(ticks, out var record);
             // Live entries take their contents from the ZDO's current item data, so a partly
             // looted grave shows what's left; a grave with no record still appears, with Record
             // null.
@@ -209,7 +209,7 @@ internal class GraveScanner : MonoBehaviour
 
         // Records whose grave wasn't in the last sweep are listed from the summary saved at death,
         // with Live and InWater false.
-        foreach (var record in lastSaw.Values)
+        foreach (var record in recordsByTicks.Values)
         {
             if (seen.Contains(record.Ticks)) continue;
             Graves.Add(new GraveInfo

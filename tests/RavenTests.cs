@@ -51,7 +51,7 @@ public class RavenTests
         var me = Player.m_localPlayer.transform;
         me.position += new Vector3(0f, 0f, -90f);
         Engine.Run(7f);
-        Assert.Equal(0.8f * (1f - 0.6f * Mathf.Sqrt(100f / 120f)), Caws().Last().volume, 3);
+        Assert.Equal(0.8f * (1f - 0.6f * Mathf.Sqrt(100f / 120f)), Caws().Last(c => c.clip != null).volume, 3);
         foreach (var away in new[] { 96.5f, 133f })
         {
             me.position += new Vector3(0f, 0f, away);
